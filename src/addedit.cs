@@ -301,17 +301,16 @@ namespace framefile_wizard
 				try
 				{
 					iStartFrame = Int32.Parse(txtStartFrame.Text);
-					// Only the upper bound is checked, so a negative start frame such as -5
-					// passes; 60000 itself is accepted.
-					if(iStartFrame > 60000)
-					{ // > max allowed
+					// Frames count from 0; both 0 and 60000 are accepted.
+					if((iStartFrame < 0) || (iStartFrame > 60000))
+					{ // outside 0 to 60000
 						blUserEntryOK = false;
 						strError = m_ResourceManager.GetString("errRange");
 						errProv.SetError(txtStartFrame, strError);
 						do_error(strError);
 					}
 					else
-					{ // <= max allowed
+					{ // within 0 to 60000
 						errProv.SetError(txtStartFrame, "");
 					}
 				}

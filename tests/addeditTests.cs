@@ -153,6 +153,7 @@ namespace framefile_wizard
 					{"short.m2v", "1", "txtFileName", string.Format(m_ResourceManager.GetString("errInvalidFormat"), Path.Combine(m_strVideoDirectory, "short.m2v"))},
 					{"clip.m2v", "", "txtStartFrame", m_ResourceManager.GetString("errInteger")},
 					{"clip.m2v", "60001", "txtStartFrame", m_ResourceManager.GetString("errRange")},
+					{"clip.m2v", "-1", "txtStartFrame", m_ResourceManager.GetString("errRange")},
 				};
 				for(int i = 0; i < astrCases.GetLength(0); i++)
 				{
@@ -167,6 +168,11 @@ namespace framefile_wizard
 					Assert.Equal("clip.m2v", dlg.FileName);
 					Assert.Equal(60000, dlg.StartFrame);
 				}
+
+				dlg.Controls["txtStartFrame"].Text = "0";
+				Click(dlg, "btnOk");
+				Assert.Equal(DialogResult.OK, dlg.DialogResult);
+				Assert.Equal(0, dlg.StartFrame);
 			}
 		}
 
