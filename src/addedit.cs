@@ -216,8 +216,7 @@ namespace framefile_wizard
 				if(string.Compare(strSelectedFileDirectory, strFixedVideoDirectory, true) == 0)
 				{ // Yes.. paths are the same
 					// only store file name, since path is not needed
-					string strFilename = Path.GetFileName(strSelectedFile);
-					txtFileName.Text = strFilename;
+					txtFileName.Text = Path.GetFileName(strSelectedFile);
 				}
 				else
 				{
